@@ -194,7 +194,7 @@ namespace UnlockHints
                 rows.Add(nameText.gameObject);
 
                 TextMeshProUGUI hintText = CreateText(panel, 13f, FontStyles.Normal, TextAlignmentOptions.TopLeft, HintColor);
-                hintText.text = entry.Hint;
+                hintText.text = HideSpoilers ? "???" : entry.Hint;
                 Place(hintText.rectTransform, textX, yTop - Padding - 6, textWidth, BracketLength);
                 // resize the block to fit its wrapped text before measuring the panel, or a 2-line hint gets cut off
                 float hintHeight = hintText.preferredHeight;
