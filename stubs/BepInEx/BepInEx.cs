@@ -43,29 +43,28 @@ namespace BepInEx.Configuration
 {
     public class ConfigFile
     {
-        private readonly string path;
+        private readonly Dictionary<string, string> saved = new Dictionary<string, string>();
         private readonly Dictionary<string, object> entries = new Dictionary<string, object>();
 
+        // reads the values saved under "[section]" as "key = value"
         public ConfigFile(string path)
         {
-            this.path = path;
-        }
-
-        // the value saved under "[section]" as "key = value", else the default; binding a key again gives the same entry
-        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
-        {
-            if (entries.TryGetValue(section + "." + key, out object bound)) return (ConfigEntry<T>)bound;
-            ConfigEntry<T> entry = new ConfigEntry<T> { Value = defaultValue };
-            string current = null;
+            string section = null;
             foreach (string line in File.Exists(path) ? File.ReadAllLines(path) : new string[0])
             {
                 string trimmed = line.Trim();
-                if (trimmed.StartsWith("[") && trimmed.EndsWith("]")) current = trimmed.Substring(1, trimmed.Length - 2);
-                else if (current == section && trimmed.Split('=')[0].Trim() == key)
-                    entry.Value = (T)Convert.ChangeType(trimmed.Substring(trimmed.IndexOf('=') + 1).Trim(), typeof(T));
+                if (trimmed.StartsWith("[") && trimmed.EndsWith("]")) section = trimmed.Substring(1, trimmed.Length - 2);
+                else if (trimmed.Contains("=")) saved[section + "." + trimmed.Split('=')[0].Trim()] = trimmed.Substring(trimmed.IndexOf('=') + 1).Trim();
             }
-            entries[section + "." + key] = entry;
-            return entry;
+        }
+
+        // the saved value, else the default; binding a key again gives the same entry
+        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
+        {
+            string id = section + "." + key;
+            if (!entries.TryGetValue(id, out object entry))
+                entries[id] = entry = new ConfigEntry<T> { Value = saved.TryGetValue(id, out string value) ? (T)Convert.ChangeType(value, typeof(T)) : defaultValue };
+            return (ConfigEntry<T>)entry;
         }
     }
 
