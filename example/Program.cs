@@ -20,7 +20,6 @@ Language.strings["HORNET"] = "Hornet";
 UnlockableDef unlocked = Unlock("");
 UserProfile profile = new UserProfile();
 profile.GrantUnlockable(unlocked);
-LocalUserManager.localUsers.Add(new LocalUser { userProfile = profile });
 GameObject body = new GameObject("CommandoBody", typeof(CharacterBody), typeof(GenericSkill));
 body.GetComponent<CharacterBody>().baseNameToken = "COMMANDO_BODY_NAME";
 body.GetComponent<GenericSkill>().skillFamily = new SkillFamily
@@ -33,7 +32,9 @@ body.GetComponent<GenericSkill>().skillFamily = new SkillFamily
     }
 };
 SkinCatalog.skinsByBody[default(BodyIndex)] = new[] { new SkinDef { nameToken = "HORNET", icon = Icon("HORNET"), unlockableDef = Unlock("Beat the game on Monsoon.") } };
-new GameObject("PlayerMaster", typeof(CharacterMaster), typeof(PlayerCharacterMasterController)).GetComponent<CharacterMaster>().bodyInstanceObject = body;
+GameObject master = new GameObject("PlayerMaster", typeof(CharacterMaster), typeof(PlayerCharacterMasterController));
+master.GetComponent<CharacterMaster>().bodyInstanceObject = body;
+LocalUserManager.localUsers.Add(new LocalUser { userProfile = profile, cachedMasterController = master.GetComponent<PlayerCharacterMasterController>() });
 
 new GameObject("BepInEx_Manager").AddComponent<UnlockHintsPlugin>();
 MonoBehaviour.RunFrame();

@@ -280,7 +280,7 @@ namespace UnlockHints
         private static CharacterBody GetLocalBody()
         {
             if (PlayerCharacterMasterController.instances.Count == 0) return null;
-            CharacterMaster master = PlayerCharacterMasterController.instances[0].master;
+            CharacterMaster master = LocalUserManager.GetFirstLocalUser()?.cachedMasterController?.master;
             return master != null ? master.GetBody() : null;
         }
 

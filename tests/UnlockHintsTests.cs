@@ -40,7 +40,6 @@ public class UnlockHintsTests
         Language.strings["SKIN_ALT"] = "Tundra";
         UnlockableDef unlockedDef = new UnlockableDef();
         profile.GrantUnlockable(unlockedDef);
-        LocalUserManager.localUsers.Add(new LocalUser { userProfile = profile });
 
         GameObject body = new GameObject("CommandoBody", typeof(CharacterBody), typeof(GenericSkill));
         body.GetComponent<CharacterBody>().baseNameToken = "COMMANDO_BODY_NAME";
@@ -59,6 +58,7 @@ public class UnlockHintsTests
         };
         master = new GameObject("PlayerMaster", typeof(CharacterMaster), typeof(PlayerCharacterMasterController)).GetComponent<CharacterMaster>();
         master.bodyInstanceObject = body;
+        LocalUserManager.localUsers.Add(new LocalUser { userProfile = profile, cachedMasterController = master.GetComponent<PlayerCharacterMasterController>() });
     }
 
     private static GameObject Root => Resources.FindObjectsOfTypeAll<Canvas>().Single().gameObject;
@@ -85,6 +85,11 @@ public class UnlockHintsTests
     [Fact]
     public void HoldingTabListsLockedAbilities()
     {
+        // a client in multiplayer: the host's player comes first in the list
+        GameObject hostBody = new GameObject("HuntressBody", typeof(CharacterBody));
+        hostBody.GetComponent<CharacterBody>().baseNameToken = "HUNTRESS_BODY_NAME";
+        new GameObject("HostMaster", typeof(CharacterMaster), typeof(PlayerCharacterMasterController)).GetComponent<CharacterMaster>().bodyInstanceObject = hostBody;
+        PlayerCharacterMasterController.instances.Reverse();
         Load();
         Frame(tab: false);
         Assert.False(Root.activeSelf);

@@ -39,6 +39,7 @@ namespace RoR2
     public class LocalUser
     {
         public UserProfile userProfile;
+        public PlayerCharacterMasterController cachedMasterController;
     }
 
     public static class LocalUserManager
