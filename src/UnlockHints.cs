@@ -91,7 +91,7 @@ namespace UnlockHints
             List<LockedAbility> locked = GetLockedAbilities(body);
             root.SetActive(true);
 
-            string key = body.GetDisplayName() + "|" + HideSpoilers.ToString() + "|" +
+            string key = body.GetDisplayName() + "|" + HideSpoilers + "|" +
                 string.Join("|", locked.ConvertAll(l => l.Name + "#" + l.Hint).ToArray());
             if (key != shownKey)
             {
@@ -131,11 +131,10 @@ namespace UnlockHints
             panelImage.sprite = solidSprite;
             panelImage.color = Fill;
 
-            float W = PanelWidth;
             AddBar(0, 0, BracketLength, 1, Bracket);
             AddBar(0, 0, 1, BracketLength, Bracket);
-            AddBar(W - BracketLength, 0, BracketLength, 1, Bracket);
-            AddBar(W - 1, 0, 1, BracketLength, Bracket);
+            AddBar(PanelWidth - BracketLength, 0, BracketLength, 1, Bracket);
+            AddBar(PanelWidth - 1, 0, 1, BracketLength, Bracket);
             bottomBrackets.Add(AddBar(0, 0, BracketLength, 1, Bracket));
             bottomBrackets.Add(AddBar(0, 0, 1, BracketLength, Bracket));
             bottomBrackets.Add(AddBar(0, 0, BracketLength, 1, Bracket));
@@ -213,11 +212,10 @@ namespace UnlockHints
         private void PlaceBottomBrackets(float h)
         {
             if (bottomBrackets.Count < 4) return;
-            float W = PanelWidth;
             Place(bottomBrackets[0], 0, -(h - 1), BracketLength, 1);
             Place(bottomBrackets[1], 0, -(h - BracketLength), 1, BracketLength);
-            Place(bottomBrackets[2], W - BracketLength, -(h - 1), BracketLength, 1);
-            Place(bottomBrackets[3], W - 1, -(h - BracketLength), 1, BracketLength);
+            Place(bottomBrackets[2], PanelWidth - BracketLength, -(h - 1), BracketLength, 1);
+            Place(bottomBrackets[3], PanelWidth - 1, -(h - BracketLength), 1, BracketLength);
         }
 
         private RectTransform AddBar(float x, float y, float width, float height, Color color)
