@@ -163,9 +163,9 @@ namespace UnlockHints
             {
                 TextMeshProUGUI noneText = CreateText(panel, 13f, FontStyles.Normal, TextAlignmentOptions.TopLeft, HintColor);
                 noneText.text = "All abilities unlocked.";
-                Place(noneText.rectTransform, Padding, yTop, PanelWidth - Padding * 2f, Margin);
+                Place(noneText.rectTransform, Padding, yTop, PanelWidth - Padding * 2f, 20f);
                 rows.Add(noneText.gameObject);
-                yTop -= Margin;
+                yTop -= 20f;
             }
 
             foreach (LockedAbility entry in locked)
@@ -194,13 +194,13 @@ namespace UnlockHints
 
                 TextMeshProUGUI hintText = CreateText(panel, 13f, FontStyles.Normal, TextAlignmentOptions.TopLeft, HintColor);
                 hintText.text = HideSpoilers ? "???" : entry.Hint;
-                Place(hintText.rectTransform, textX, yTop - Padding - 6, textWidth, BracketLength);
+                Place(hintText.rectTransform, textX, yTop - Padding - 6, textWidth, 14f);
                 // resize the block to fit its wrapped text before measuring the panel, or a 2-line hint gets cut off
                 float hintHeight = hintText.preferredHeight;
-                Place(hintText.rectTransform, textX, yTop - Padding - 6, textWidth, Mathf.Max(BracketLength, hintHeight));
+                Place(hintText.rectTransform, textX, yTop - Padding - 6, textWidth, Mathf.Max(14f, hintHeight));
                 rows.Add(hintText.gameObject);
 
-                float rowHeight = Mathf.Max(IconSize, Padding + 6 + Mathf.Max(BracketLength, hintHeight) + 4);
+                float rowHeight = Mathf.Max(IconSize, Padding + 6 + Mathf.Max(14f, hintHeight) + 4);
                 yTop -= rowHeight + RowSpacing;
             }
 
